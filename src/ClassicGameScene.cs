@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace PuzzleBlock
+{
+	public class ClassicGameScene : BaseScene
+	{		
+        protected override void OnAwake()
+        {
+            base.OnAwake();
+            // Remote config is initialized and fetched every time this scene loads.
+            RocketRemoteConfig.RemoteConfigFirebaseInit();
+            RocketRemoteConfig.FetchData();
+        }
+	}
+}
