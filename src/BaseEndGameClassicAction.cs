@@ -1,5 +1,5 @@
+using SyvoTra;
 using Common.FSM;
-using Facebook.Unity;
 using UnityEngine;
 
 namespace PuzzleBlock

@@ -1,4 +1,4 @@
-using Common.Singleton;
+using System;
 using System.Collections.Generic;
 using UniRx;
 using UnityEngine;

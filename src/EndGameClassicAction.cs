@@ -1,6 +1,6 @@
+using SyvoTra;
 using System;
 using Common.FSM;
-using FirebaseWrapper;
 using UniRx;
 
 namespace PuzzleBlock

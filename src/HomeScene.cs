@@ -6,7 +6,6 @@ using UniRx;
 using SyvoTra;
 using PlayFab;
 using PlayFab.ClientModels;
-using CodeStage.AntiCheat.ObscuredTypes;
 using Sirenix.OdinInspector;
 
 namespace PuzzleBlock

@@ -1,3 +1,4 @@
+using SyvoTra;
 using Common.FSM;
 using UnityEngine;
 
@@ -41,7 +42,7 @@ namespace PuzzleBlock
             // are none.
             if (!_dependency.blockPiecesManager.HaveActiveBlockPiece)
             {
-                _dependency.blockPiecesManager.GenerateNewBlocks(null);
+                _dependency.blockPiecesManager.GenerateNewBlocks();
             }
         }
     }

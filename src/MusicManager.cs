@@ -1,3 +1,4 @@
+using SyvoTra;
 using UniRx;
 using UnityEngine;
 

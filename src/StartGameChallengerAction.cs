@@ -113,7 +113,7 @@ namespace PuzzleBlock
             {
                 _gameReplay.stepList.Clear();
                 _delayTimeList.Clear();
-                _dependency.opponentblockPiecesManager.GenerateNewBlocks(null);
+                _dependency.opponentblockPiecesManager.GenerateNewBlocks();
                 return;
             }
             
@@ -313,7 +313,7 @@ namespace PuzzleBlock
         {
             _isTimeOut = false;
             // Round length comes from remote config in seconds, e.g. 120 shows 02:00.
-            var roundTimeSpan = TimeSpan.FromSeconds(ZalneTo.GetConfig("vs_play_time").DoubleValue);
+            var roundTimeSpan = TimeSpan.FromSeconds(RocketRemoteConfig.GetConfig("vs_play_time").DoubleValue);
             _sharedChallengerGameState.timeText.text = roundTimeSpan.ToString(mmSs);
 
             var count = 0;
@@ -350,11 +350,11 @@ namespace PuzzleBlock
         
         private void InitBlockPiece()
         {
-            _dependency.blockPiecesManager.GenerateNewBlocks(null);
+            _dependency.blockPiecesManager.GenerateNewBlocks();
             // A second deal if the first left nothing playable in the tray.
             if (!_dependency.blockPiecesManager.HaveActiveBlockPiece)
             {
-                _dependency.blockPiecesManager.GenerateNewBlocks(null);
+                _dependency.blockPiecesManager.GenerateNewBlocks();
             }
         }
         
@@ -470,7 +470,7 @@ namespace PuzzleBlock
             // The tray is refilled only once every piece has been placed.
             if (!_dependency.blockPiecesManager.HaveActiveBlockPiece)
             {
-                _dependency.blockPiecesManager.GenerateNewBlocks(null);
+                _dependency.blockPiecesManager.GenerateNewBlocks();
             }
             
             CheckAvailableMove();

@@ -1,3 +1,4 @@
+using SyvoTra;
 using System;
 using Common.FSM;
 using UniRx;

@@ -1,3 +1,4 @@
+using SyvoTra;
 using System;
 using System.Collections.Generic;
 using Common.FSM;

@@ -15,8 +15,19 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
+        internal readonly List<KeyValuePair<Object, string>> persistentCalls = new List<KeyValuePair<Object, string>>();
         public void RemoveAllListeners() => listeners.Clear();
-        protected void Call(Action<Delegate> call) => listeners.ToList().ForEach(call);
+
+        /// <summary>A call set up in the scene or prefab (the inspector's list): Instantiate remaps its target.</summary>
+        public void AddPersistentListener(Object target, string methodName) =>
+            persistentCalls.Add(new KeyValuePair<Object, string>(target, methodName));
+
+        protected void Call(Action<Delegate> call)
+        {
+            foreach (var persistent in persistentCalls.ToList())
+                if (persistent.Key != null) persistent.Key.GetType().GetMethod(persistent.Value).Invoke(persistent.Key, null);
+            listeners.ToList().ForEach(call);
+        }
     }
 
     public class UnityEvent : UnityEventBase

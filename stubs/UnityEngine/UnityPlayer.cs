@@ -263,7 +263,8 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
 
-        public static void Register(string path, GameObject prefab) => _assets[path] = UnityPlayer.MakePrefab(prefab);
+        public static void Register(string path, Object asset) =>
+            _assets[path] = asset is GameObject prefab ? UnityPlayer.MakePrefab(prefab) : asset;
 
         public static T Load<T>(string path) where T : Object
         {
@@ -275,6 +276,8 @@ namespace UnityEngine
             JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), instance);
             instance.name = path;
             _assets[path] = instance;
+            typeof(T).GetMethod("OnEnable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                ?.Invoke(instance, null);
             return (T)(Object)instance;
         }
     }

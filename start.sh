@@ -1,0 +1,8 @@
+#!/usr/bin/env bash
+# Starts the game in the console host. The host runs the loopback "internet" responder on the
+# port of http_proxy, so the game's connection check and PlayFab calls reach it and nothing else.
+set -euo pipefail
+cd "$(dirname "$0")"
+[ -d node_modules ] || npm ci --no-audit --no-fund
+export http_proxy="${http_proxy:-http://127.0.0.1:18204}"
+exec dotnet run --project host/Host.csproj

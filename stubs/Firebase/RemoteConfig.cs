@@ -1,0 +1,55 @@
+// Stand-in for Firebase Remote Config (Firebase.RemoteConfig): the stand-in server has no remote
+// values, so a fetch completes at once and the defaults stay in force.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading.Tasks;
+
+namespace Firebase.RemoteConfig
+{
+    public struct ConfigValue
+    {
+        readonly string _value;
+        internal ConfigValue(string value) { _value = value; }
+
+        public string StringValue => _value ?? "";
+
+        public double DoubleValue =>
+            double.TryParse(StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
+
+        public long LongValue =>
+            long.TryParse(StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l) ? l : (long)DoubleValue;
+
+        public bool BooleanValue
+        {
+            get
+            {
+                var s = StringValue.Trim().ToLowerInvariant();
+                return s == "true" || s == "1" || s == "yes" || s == "y" || s == "on";
+            }
+        }
+    }
+
+    public static class FirebaseRemoteConfig
+    {
+        static readonly Dictionary<string, string> Defaults = new Dictionary<string, string>();
+
+        public static void SetDefaults(IDictionary<string, object> defaults)
+        {
+            Defaults.Clear();
+            foreach (var pair in defaults)
+            {
+                Defaults[pair.Key] = pair.Value is bool b ? (b ? "true" : "false")
+                    : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
+            }
+        }
+
+        public static ConfigValue GetValue(string key) =>
+            new ConfigValue(Defaults.TryGetValue(key, out var value) ? value : "");
+
+        public static Task FetchAsync(TimeSpan cacheExpiration) => Task.CompletedTask;
+
+        /// <summary>Nothing was fetched, so nothing is activated.</summary>
+        public static bool ActivateFetched() => false;
+    }
+}

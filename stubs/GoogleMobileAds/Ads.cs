@@ -1,0 +1,137 @@
+// Stand-in for the Google Mobile Ads Unity plugin (GoogleMobileAds, GoogleMobileAds.Api): loads
+// succeed on the next frame and are reported through the same events; Show logs and raises
+// open/close. Nothing is ever granted.
+using System;
+using UnityEngine;
+
+namespace GoogleMobileAds
+{
+    /// <summary>Delivers an ad event on the next frame, as the native SDK's callbacks arrive.</summary>
+    internal static class AdCallbacks
+    {
+        internal static void Raise(EventHandler<EventArgs> handler, object sender)
+        {
+            try
+            {
+                handler?.Invoke(sender, EventArgs.Empty);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        internal static void LoadNextFrame(Func<bool> stillWanted, Action markLoaded, Func<EventHandler<EventArgs>> handler, object sender) =>
+            UnityPlayer.NextFrame(() =>
+            {
+                if (!stillWanted()) return;
+                markLoaded();
+                Raise(handler(), sender);
+            });
+    }
+}
+
+namespace GoogleMobileAds.Api
+{
+    public static class MobileAds
+    {
+        public static void Initialize(string appId) => Debug.Log("MobileAds initialized: " + appId);
+    }
+
+    public class AdRequest
+    {
+        public class Builder
+        {
+            public AdRequest Build() => new AdRequest();
+        }
+    }
+
+    public class AdSize
+    {
+        public static readonly AdSize Banner = new AdSize();
+    }
+
+    public enum AdPosition { Top, Bottom }
+
+    public class AdFailedToLoadEventArgs : EventArgs
+    {
+        public string Message { get; set; }
+    }
+
+    public class InterstitialAd
+    {
+        readonly string _adUnitId;
+        bool _loaded, _destroyed;
+
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public InterstitialAd(string adUnitId) { _adUnitId = adUnitId; }
+
+        public void LoadAd(AdRequest request) =>
+            AdCallbacks.LoadNextFrame(() => !_destroyed, () => _loaded = true, () => OnAdLoaded, this);
+
+        public bool IsLoaded() => _loaded && !_destroyed;
+
+        public void Show()
+        {
+            if (!IsLoaded()) return;
+            _loaded = false;
+            Debug.Log("Interstitial shown: " + _adUnitId);
+            AdCallbacks.Raise(OnAdOpening, this);
+            if (!_destroyed) AdCallbacks.Raise(OnAdClosed, this);
+        }
+
+        public void Destroy()
+        {
+            _destroyed = true;
+            _loaded = false;
+        }
+    }
+
+    public class BannerView
+    {
+        bool _loaded, _visible, _destroyed;
+
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public BannerView(string adUnitId, AdSize adSize, AdPosition position) { }
+
+        /// <summary>Loaded, asked to show (and not hidden since), and not destroyed.</summary>
+        public bool IsShown => _loaded && _visible && !_destroyed;
+
+        public void LoadAd(AdRequest request) =>
+            AdCallbacks.LoadNextFrame(() => !_destroyed, () => _loaded = true, () => OnAdLoaded, this);
+
+        public void Show()
+        {
+            if (_destroyed) return;
+            _visible = true;
+            Debug.Log("Banner shown");
+        }
+
+        public void Hide()
+        {
+            if (_destroyed) return;
+            _visible = false;
+            Debug.Log("Banner hidden");
+        }
+
+        public void Destroy() => _destroyed = true;
+    }
+
+    public class RewardBasedVideoAd
+    {
+        bool _loaded;
+
+        public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
+
+        public event EventHandler<EventArgs> OnAdLoaded;
+
+        public void LoadAd(AdRequest request, string adUnitId) =>
+            AdCallbacks.LoadNextFrame(() => true, () => _loaded = true, () => OnAdLoaded, this);
+
+        public bool IsLoaded() => _loaded;
+    }
+}
