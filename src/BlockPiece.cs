@@ -20,13 +20,24 @@ namespace PuzzleBlock
         [SerializeField]
         private float boardScale = 1f;
 
+        /// <summary>
+        /// Set in the scene too, so a slot that is empty from the start still has data.
+        /// </summary>
+        [Required]
+        [SerializeField]
+        private PieceData currentPieceData;
+
         private SpriteRenderer[,] _blocks;
         private Vector3 _trayPosition;
         private Vector3 _trayScale;
         private TableCell _currentCell;
 
         public bool IsActive { get; set; }
-        public PieceData CurrentPieceData { get; set; }
+        public PieceData CurrentPieceData
+        {
+            get { return currentPieceData; }
+            set { currentPieceData = value; }
+        }
         public CellData.CellColorEnum CurrentColorEnum => CurrentPieceData.BlockColor;
         public Sprite CurrentSprite => CurrentPieceData.BlockSprite;
         public int AnchorX => CurrentPieceData.AnchorX;

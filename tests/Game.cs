@@ -33,11 +33,25 @@ namespace Tests
         public static void Start(string scene, Action save = null)
         {
             Internet.Start();
+            // A test that quit the app leaves UniRx's dispatcher quitting; a new run starts without.
+            typeof(UniRx.MainThreadDispatcher).GetField("isQuitting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            // Leaving the last test's scene saves its game, so that comes first.
+            UnityEngine.SceneManagement.SceneManager.Register("Empty", () => { });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Empty");
+            UnityPlayer.Frame();
             PlayerPrefs.DeleteAll();
             save?.Invoke();
             UnityEngine.Random.InitState(7);
             Log.Clear();
             Program.Start(scene);
+        }
+
+        /// <summary>A new run's ad wrapper (its counter starts afresh), with its first interstitial loaded.</summary>
+        public static void FreshAds()
+        {
+            typeof(AdmobAds).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            AdmobAds.Instance.HideBanner();
+            Run(2.5f);
         }
 
         public static void Run(float seconds) => UnityPlayer.Run(seconds);

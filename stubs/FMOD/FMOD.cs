@@ -15,13 +15,10 @@ namespace FMOD.Studio
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
     public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
 
-    /// <summary>A handle: every Bus got for the same path shares one state.</summary>
+    // A handle: every Bus got for the same path shares one state.
     public struct Bus
     {
-        internal sealed class State
-        {
-            internal float volume = 1;
-        }
+        internal sealed class State { internal float volume = 1; }
 
         readonly State _state;
         internal Bus(State state) { _state = state; }
@@ -40,7 +37,7 @@ namespace FMOD.Studio
         }
     }
 
-    /// <summary>A handle: copies share one state object.</summary>
+    // A handle: copies share one state object.
     public struct EventInstance
     {
         internal sealed class State
@@ -63,7 +60,7 @@ namespace FMOD.Studio
 
         public RESULT start() => Do(s => s.playback = PLAYBACK_STATE.PLAYING);
 
-        /// <summary>ALLOWFADEOUT leaves it STOPPING until it is started again; IMMEDIATE stops it.</summary>
+        // ALLOWFADEOUT leaves it STOPPING until it is started again; IMMEDIATE stops it.
         public RESULT stop(STOP_MODE mode) =>
             Do(s => s.playback = mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING);
 

@@ -49,7 +49,7 @@ namespace Firebase.RemoteConfig
 
         public static Task FetchAsync(TimeSpan cacheExpiration) => Task.CompletedTask;
 
-        /// <summary>Nothing was fetched, so nothing is activated.</summary>
+        // Nothing was fetched, so nothing is activated.
         public static bool ActivateFetched() => false;
     }
 }

@@ -6,8 +6,7 @@ using UnityEngine;
 
 namespace GoogleMobileAds
 {
-    /// <summary>Delivers an ad event on the next frame, as the native SDK's callbacks arrive.</summary>
-    internal static class AdCallbacks
+    internal static class AdEvents
     {
         internal static void Raise(EventHandler<EventArgs> handler, object sender)
         {
@@ -20,14 +19,6 @@ namespace GoogleMobileAds
                 Debug.LogException(e);
             }
         }
-
-        internal static void LoadNextFrame(Func<bool> stillWanted, Action markLoaded, Func<EventHandler<EventArgs>> handler, object sender) =>
-            UnityPlayer.NextFrame(() =>
-            {
-                if (!stillWanted()) return;
-                markLoaded();
-                Raise(handler(), sender);
-            });
     }
 }
 
@@ -68,8 +59,12 @@ namespace GoogleMobileAds.Api
 
         public InterstitialAd(string adUnitId) { _adUnitId = adUnitId; }
 
-        public void LoadAd(AdRequest request) =>
-            AdCallbacks.LoadNextFrame(() => !_destroyed, () => _loaded = true, () => OnAdLoaded, this);
+        public void LoadAd(AdRequest request) => UnityPlayer.NextFrame(() =>
+        {
+            if (_destroyed) return;
+            _loaded = true;
+            AdEvents.Raise(OnAdLoaded, this);
+        });
 
         public bool IsLoaded() => _loaded && !_destroyed;
 
@@ -78,8 +73,8 @@ namespace GoogleMobileAds.Api
             if (!IsLoaded()) return;
             _loaded = false;
             Debug.Log("Interstitial shown: " + _adUnitId);
-            AdCallbacks.Raise(OnAdOpening, this);
-            if (!_destroyed) AdCallbacks.Raise(OnAdClosed, this);
+            AdEvents.Raise(OnAdOpening, this);
+            if (!_destroyed) AdEvents.Raise(OnAdClosed, this);
         }
 
         public void Destroy()
@@ -98,11 +93,15 @@ namespace GoogleMobileAds.Api
 
         public BannerView(string adUnitId, AdSize adSize, AdPosition position) { }
 
-        /// <summary>Loaded, asked to show (and not hidden since), and not destroyed.</summary>
+        // Loaded, asked to show (and not hidden since), and not destroyed.
         public bool IsShown => _loaded && _visible && !_destroyed;
 
-        public void LoadAd(AdRequest request) =>
-            AdCallbacks.LoadNextFrame(() => !_destroyed, () => _loaded = true, () => OnAdLoaded, this);
+        public void LoadAd(AdRequest request) => UnityPlayer.NextFrame(() =>
+        {
+            if (_destroyed) return;
+            _loaded = true;
+            AdEvents.Raise(OnAdLoaded, this);
+        });
 
         public void Show()
         {
@@ -129,8 +128,11 @@ namespace GoogleMobileAds.Api
 
         public event EventHandler<EventArgs> OnAdLoaded;
 
-        public void LoadAd(AdRequest request, string adUnitId) =>
-            AdCallbacks.LoadNextFrame(() => true, () => _loaded = true, () => OnAdLoaded, this);
+        public void LoadAd(AdRequest request, string adUnitId) => UnityPlayer.NextFrame(() =>
+        {
+            _loaded = true;
+            AdEvents.Raise(OnAdLoaded, this);
+        });
 
         public bool IsLoaded() => _loaded;
     }

@@ -39,7 +39,7 @@ namespace GooglePlayGames
         public ILocalUser localUser => this;
         public bool authenticated { get; private set; }
 
-        /// <summary>Every score reported so far, per leaderboard id, in the order reported.</summary>
+        // Every score reported so far, per leaderboard id, in the order reported.
         public IReadOnlyDictionary<string, IReadOnlyList<long>> Scores =>
             _scores.ToDictionary(p => p.Key, p => (IReadOnlyList<long>)p.Value.ToList());
 

@@ -19,7 +19,7 @@ namespace Stubs
 
         public bool IsRunning => _listener != null;
 
-        /// <summary>The port of the http_proxy environment variable (e.g. http://127.0.0.1:18204), or 0 when unset.</summary>
+        // The port of the http_proxy environment variable (e.g. http://127.0.0.1:18204), or 0 when unset.
         public static int PortFromProxy()
         {
             var proxy = Environment.GetEnvironmentVariable("http_proxy");
@@ -72,21 +72,10 @@ namespace Stubs
                     client.ReceiveTimeout = client.SendTimeout = 5000;
                     var stream = client.GetStream();
                     var reader = new BufferedStream(stream);
-                    var header = ReadHeader(reader);
-                    if (header == null) return;
-                    var contentLength = 0;
-                    foreach (var line in header.Split("\r\n"))
-                    {
-                        var colon = line.IndexOf(':');
-                        if (colon < 0) continue;
-                        var name = line.Substring(0, colon).Trim();
-                        var value = line.Substring(colon + 1).Trim();
-                        if (name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase)) int.TryParse(value, out contentLength);
-                        if (name.Equals("Expect", StringComparison.OrdinalIgnoreCase) && value.Equals("100-continue", StringComparison.OrdinalIgnoreCase))
-                            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
-                    }
+                    var head = ReadHead(reader);
+                    if (head == null) return;
                     var body = new byte[4096];
-                    for (var left = contentLength; left > 0;)
+                    for (var left = ContentLength(head); left > 0;)
                     {
                         var read = reader.Read(body, 0, Math.Min(body.Length, left));
                         if (read == 0) break;
@@ -101,18 +90,28 @@ namespace Stubs
             }
         }
 
-        /// <summary>Reads up to and including the blank line that ends the request head; null if the peer closed first.</summary>
-        static string ReadHeader(Stream stream)
+        // The request line and headers, up to the blank line; null if the peer closed first.
+        static string ReadHead(Stream stream)
         {
             var head = new StringBuilder();
-            while (head.Length < 4 || head.ToString(head.Length - 4, 4) != "\r\n\r\n")
+            while (!head.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal) && head.Length < 65536)
             {
                 var b = stream.ReadByte();
                 if (b < 0) return null;
                 head.Append((char)b);
-                if (head.Length > 64 * 1024) return null;
             }
             return head.ToString();
+        }
+
+        static int ContentLength(string head)
+        {
+            foreach (var line in head.Split("\r\n"))
+            {
+                var parts = line.Split(':', 2);
+                if (parts.Length == 2 && parts[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[1].Trim(), out var n))
+                    return n;
+            }
+            return 0;
         }
     }
 }
