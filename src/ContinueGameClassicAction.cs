@@ -45,6 +45,11 @@ namespace PuzzleBlock
         {
         }
 
+        public override void OnExit()
+        {
+            _disposables.Clear();
+        }
+
         
 
         private void OnContinue()

@@ -123,6 +123,10 @@ namespace Tests
             Program.Drag(1, 63);
             Game.Run(1f);
             Assert.Equal((1 + 210).ToString(), Game.Text("Score"));
+            Program.Tap("PauseButton");
+            Program.Key(KeyCode.Escape);
+            Assert.Null(BaseBox.currentBaseBox);
+            Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
             StartMain(board, pieces);
             Game.Run(1.5f);
