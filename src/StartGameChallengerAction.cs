@@ -106,7 +106,15 @@ namespace PuzzleBlock
 
         private void ParseGameReplay(string input)
         {
-            var gameReplayWrap = JsonUtility.FromJson<GameReplayJsonWrap>(input);
+            GameReplayJsonWrap gameReplayWrap;
+            try
+            {
+                gameReplayWrap = JsonUtility.FromJson<GameReplayJsonWrap>(input);
+            }
+            catch (ArgumentException)
+            {
+                gameReplayWrap = null;
+            }
             // Bad or empty JSON leaves an empty replay but still deals the opponent a fresh set of
             // pieces.
             if (gameReplayWrap == null)

@@ -40,6 +40,8 @@ namespace Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene("Empty");
             UnityPlayer.Frame();
             PlayerPrefs.DeleteAll();
+            PlayFab.PlayFabClientAPI.ForgetAllCredentials();
+            PlayFab.Internal.PlayFabServer.Reset(1);
             save?.Invoke();
             UnityEngine.Random.InitState(7);
             Log.Clear();
