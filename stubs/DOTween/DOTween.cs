@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,7 +12,7 @@ namespace DG.Tweening
     public delegate void DOSetter<T>(T value);
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InBack, OutBack, OutElastic, OutBounce }
+    public enum Ease { Unset, Linear, OutQuad, OutBack }
 
     public abstract class Tween
     {
@@ -110,12 +109,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Restart<T>(this T t) where T : Tween
-        {
-            if (t.killed) return t;
-            t.Rewind();
-            return t.Play();
-        }
 
         public static void Kill(this Tween t, bool complete = false)
         {
@@ -128,8 +121,6 @@ namespace DG.Tweening
             t.killed = true;
         }
 
-        public static bool IsActive(this Tween t) => !t.killed;
-        public static bool IsPlaying(this Tween t) => !t.killed && t.playing && !t.complete;
     }
 
     public static class DOTween
@@ -187,9 +178,6 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
             DOTween.Create(target, () => target.position, v => target.position = v, endValue, duration, Vector3.LerpUnclamped);
 
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) =>
-            DOTween.Create(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, Vector3.LerpUnclamped);
-
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             DOTween.Create(target, () => target.localScale, v => target.localScale = v, endValue, duration, Vector3.LerpUnclamped);
 
@@ -224,32 +212,12 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < .5f ? 2 * t * t : 1 - (2 - 2 * t) * (2 - 2 * t) / 2;
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return 1 - (1 - t) * (1 - t) * (1 - t);
-                case Ease.InBack: return C3 * t * t * t - C1 * t * t;
                 case Ease.OutBack: return 1 + C3 * (t - 1) * (t - 1) * (t - 1) + C1 * (t - 1) * (t - 1);
-                case Ease.OutElastic:
-                    return t <= 0 ? 0 : t >= 1 ? 1 : (float)(Math.Pow(2, -10 * t) * Math.Sin((t * 10 - .75) * 2 * Math.PI / 3) + 1);
-                case Ease.OutBounce: return Bounce(t);
                 default: return t * (2 - t); // OutQuad, also for Unset
             }
         }
-
-        static float Bounce(float t)
-        {
-            const float n = 7.5625f, d = 2.75f;
-            if (t < 1 / d) return n * t * t;
-            if (t < 2 / d) return n * (t -= 1.5f / d) * t + .75f;
-            if (t < 2.5f / d) return n * (t -= 2.25f / d) * t + .9375f;
-            return n * (t -= 2.625f / d) * t + .984375f;
-        }
     }
-}
 
-namespace DG.Tweening.Core
-{
     internal sealed class ValueTweener<T> : Tweener
     {
         readonly DOGetter<T> _getter;
@@ -271,10 +239,4 @@ namespace DG.Tweening.Core
             started = true;
         }
     }
-}
-
-namespace DG.Tweening.Plugins.Options
-{
-    // Tween options are not modelled; this only keeps the namespace the game imports.
-    internal struct NoOptions { }
 }

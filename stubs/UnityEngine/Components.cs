@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 8;
         public static Camera main => GameObject.all.Where(g => g != null && g.activeInHierarchy && g.tag == "MainCamera")
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
@@ -31,7 +30,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
         internal virtual bool OverlapPoint(Vector2 point) => false;
     }
 
@@ -99,7 +97,6 @@ namespace UnityEngine
         readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         public void SetBool(string name, bool value) => _bools[name] = value;
         public bool GetBool(string name) => _bools.TryGetValue(name, out var value) && value;
-        public void SetTrigger(string name) { }
     }
 
     public class Canvas : Behaviour

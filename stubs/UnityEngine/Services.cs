@@ -101,9 +101,6 @@ namespace UnityEngine
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
         }
-
-        /// <summary>Forgets what was read, so the next read loads the file again (a new run of the app).</summary>
-        public static void Reload() => _values = null;
     }
 
     public static class SystemInfo
@@ -137,9 +134,6 @@ namespace UnityEngine
                 return _client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(3) };
             }
         }
-
-        /// <summary>Drops the client so the next request reads http_proxy again.</summary>
-        public static void ResetClient() => _client = null;
 
         public WWW(string url) : this(url, null, new Dictionary<string, string>()) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }

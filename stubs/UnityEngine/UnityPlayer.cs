@@ -214,9 +214,6 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; }
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isQuitRequested { get; private set; }
 
         public static string persistentDataPath =>
@@ -236,7 +233,6 @@ namespace UnityEngine
         internal static void Log(string message, string stackTrace, LogType type) => logMessageReceived?.Invoke(message, stackTrace, type);
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
