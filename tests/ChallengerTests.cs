@@ -191,10 +191,10 @@ namespace Tests
         }
 
         [Fact]
-        public void PauseAndSurrender()
+        public void ABadReplayStillDealsTheOpponentAndPauseAndSurrenderWork()
         {
             StartChallenger("not a replay", () => DataManager.PlayGameCount = 2);
-            Assert.Equal(3, Game.View.Split('\n').Single(l => l.StartsWith("[OpponentTray]")).Count(c => c == ':') - Game.View.Split('\n').Single(l => l.StartsWith("[OpponentTray]")).Count(c => c == '-'));
+            Assert.DoesNotContain(":-", Game.View.Split('\n').Single(l => l.StartsWith("[OpponentTray]")));
             Program.Tap("PauseButton");
             Assert.IsType<VolumeBox>(BaseBox.currentBaseBox);
             Assert.False(DraggingInput.CanDrag.Value);

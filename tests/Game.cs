@@ -23,7 +23,8 @@ namespace Tests
 
         static Game()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "block-puzzle-tests-" + Environment.ProcessId);
+            var folder = Path.Combine(Path.GetTempPath(), "block-puzzle-tests");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + (20000 + Environment.ProcessId % 20000));
             Internet = new InternetResponder(InternetResponder.PortFromProxy());
