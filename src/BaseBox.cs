@@ -32,12 +32,8 @@ namespace PuzzleBlock
             return box;
         }
 
-        /// <summary>
-        /// Returns false when no box is open.
-        /// </summary>
         public bool CloseCurrentBox()
         {
-            if (currentBaseBox == null) return false;
             currentBaseBox.Close();
             return true;
         }

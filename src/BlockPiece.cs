@@ -62,7 +62,7 @@ namespace PuzzleBlock
                 }
             }
             _blocks = null;
-            if (!IsActive || CurrentPieceData == null) return;
+            if (!IsActive) return;
 
             var blockInfos = CurrentPieceData.blockInfos;
             _blocks = new SpriteRenderer[blockInfos.GetLength(0), blockInfos.GetLength(1)];
@@ -132,7 +132,6 @@ namespace PuzzleBlock
 
         public override void OnBeginDrag()
         {
-            if (!IsActive) return;
             base.OnBeginDrag();
             ManualSetPosition();
             PlayBeginDragEffect();

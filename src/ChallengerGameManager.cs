@@ -46,8 +46,8 @@ namespace PuzzleBlock
         {
             var scoreManager = new ScoreManager();
             var opponentScoreManager = new ScoreManager();
-            playerAvatarView.Init(scoreManager, Context.currentPlayerProfile?.AvatarUrl);
-            opponentAvatarView.Init(opponentScoreManager, Context.opponentPlayerProfile?.AvatarUrl);
+            playerAvatarView.Init(scoreManager, Context.currentPlayerProfile.AvatarUrl);
+            opponentAvatarView.Init(opponentScoreManager, Context.opponentPlayerProfile.AvatarUrl);
             blockPiecesManager.Init(scoreManager);
             opponentBlockPiecesManager.Init(opponentScoreManager);
             blockPiecesManager.GenerateNewSpriteForBlock();

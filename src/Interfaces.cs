@@ -26,6 +26,5 @@ namespace PuzzleBlock
     public interface IEffectManager
     {
         void PutPriaseEffect(int index, Vector3 position);
-        void PreLoadPool();
     }
 }

@@ -9,7 +9,7 @@ using Firebase.RemoteConfig;
 /// </summary>
 public static class RocketRemoteConfig
 {
-    private static readonly Dictionary<string, object> Defaults = new Dictionary<string, object>
+    private static readonly Dictionary<string, object> _defaults = new Dictionary<string, object>
     {
         { "play_time_show_ads", 3 },
         { "ads_number", 3 },
@@ -18,15 +18,13 @@ public static class RocketRemoteConfig
 
     public static void RemoteConfigFirebaseInit()
     {
-        FirebaseRemoteConfig.SetDefaults(Defaults);
+        FirebaseRemoteConfig.SetDefaults(_defaults);
     }
 
     public static void FetchData()
     {
-        FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero).ContinueWith(task =>
-        {
-            if (task.IsCompleted && !task.IsFaulted) FirebaseRemoteConfig.ActivateFetched();
-        }, TaskContinuationOptions.ExecuteSynchronously);
+        FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero).ContinueWith(task => FirebaseRemoteConfig.ActivateFetched(),
+            TaskContinuationOptions.ExecuteSynchronously);
     }
 
     public static ConfigValue GetConfig(string key)

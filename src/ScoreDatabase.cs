@@ -8,7 +8,7 @@ namespace PuzzleBlock
         private int scorePerBlock;
 
         /// <summary>
-        /// Indexed by the number of lines cleared at once; counts past the end use the last entry.
+        /// Indexed by the number of lines cleared at once.
         /// </summary>
         [SerializeField]
         private int[] clearLineScores;
@@ -20,7 +20,7 @@ namespace PuzzleBlock
 
         public int GetScoreForClearLine(int lineCount)
         {
-            return clearLineScores[Mathf.Clamp(lineCount, 0, clearLineScores.Length - 1)];
+            return clearLineScores[lineCount];
         }
     }
 }

@@ -106,15 +106,7 @@ namespace PuzzleBlock
 
         private void ParseGameReplay(string input)
         {
-            GameReplayJsonWrap gameReplayWrap;
-            try
-            {
-                gameReplayWrap = JsonUtility.FromJson<GameReplayJsonWrap>(input);
-            }
-            catch (ArgumentException)
-            {
-                gameReplayWrap = null;
-            }
+            var gameReplayWrap = JsonUtility.FromJson<GameReplayJsonWrap>(input);
             // Bad or empty JSON leaves an empty replay but still deals the opponent a fresh set of
             // pieces.
             if (gameReplayWrap == null)

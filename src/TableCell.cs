@@ -55,10 +55,7 @@ namespace PuzzleBlock
         public Action<TableCell> OnBlockEnterCellEvent;
         public Action<TableCell> OnBlockExitCellEvent;
     }
-}
 
-namespace PuzzleBlock
-{
     /// <summary>
     /// One board cell: its own piece sprite, a guide marker and the collider that accepts a
     /// dragged piece's anchor block.

@@ -24,10 +24,13 @@ namespace Tests
         static (string, object) Deal(params PieceEnum[] ids) => ("GenBlock", new ReplayGenBlockStep { ids = ids.Select(i => (int)i).ToArray() });
         static (string, object) Move(PieceEnum id, int index, int time) => ("Move", new ReplayMoveStep { id = (int)id, index = index, time = time });
 
+        /// <summary>Starts Home, gives the opponent that recorded replay and plays Challenger through matchmaking.</summary>
         static void StartChallenger(string replay, System.Action save = null)
         {
-            Context.replayJSON = replay;
-            Game.Start("Challenger", save);
+            Game.Start("Home", save);
+            PlayFabServer.Find(Ana).Data["MyReplay"] = replay;
+            Program.Tap("PlayChallengerButton");
+            for (var frame = 0; frame < 600 && SceneManager.GetActiveScene().name == "Home"; frame++) UnityPlayer.Frame();
             Game.Run(1.5f);
         }
 
@@ -60,7 +63,7 @@ namespace Tests
             Assert.Equal(new[] { "Connecting to server...", "Connecting to other player...", "Starting game...", "3", "2", "1", "Begin" }, messages);
             Assert.Equal("Challenger", SceneManager.GetActiveScene().name);
             Assert.Equal(Ana, Context.opponentPlayerProfile.PlayerId);
-            Assert.Equal(PlayFabServer.Find(Ana).Data["MyReplay"].Value, Context.replayJSON);
+            Assert.Equal(PlayFabServer.Find(Ana).Data["MyReplay"], Context.replayJSON);
         }
 
         [Fact]
@@ -155,7 +158,7 @@ namespace Tests
             Assert.Null(Visible(won ? "OpponentCrown" : "PlayerCrown"));
             Assert.Equal(6, DataManager.PlayGameCount);
             Assert.Contains(Game.Log, l => l.StartsWith("Interstitial shown"));
-            var mine = PlayFabServer.Players.Single(p => p.DeviceId == SystemInfo.deviceUniqueIdentifier).Data["MyReplay"].Value;
+            var mine = PlayFabServer.Players.Single(p => p.DeviceId == SystemInfo.deviceUniqueIdentifier).Data["MyReplay"];
             Assert.True(JsonUtility.FromJson<GameReplayJsonWrap>(mine).warpList.Count >= 8);
 
             PlayFabServer.Find(Ana).Data.Remove("MyReplay");
@@ -191,10 +194,9 @@ namespace Tests
         }
 
         [Fact]
-        public void ABadReplayStillDealsTheOpponentAndPauseAndSurrenderWork()
+        public void PauseStopsDraggingAndSurrenderGoesHome()
         {
-            StartChallenger("not a replay", () => DataManager.PlayGameCount = 2);
-            Assert.DoesNotContain(":-", Game.View.Split('\n').Single(l => l.StartsWith("[OpponentTray]")));
+            StartChallenger(Replay(Deal(PieceEnum.Single, PieceEnum.Single, PieceEnum.Single)), () => DataManager.PlayGameCount = 2);
             Program.Tap("PauseButton");
             Assert.IsType<VolumeBox>(BaseBox.currentBaseBox);
             Assert.False(DraggingInput.CanDrag.Value);

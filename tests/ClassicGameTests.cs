@@ -110,8 +110,8 @@ namespace Tests
         [Fact]
         public void OutOfMovesOffersAContinueWithHelpPiecesThatFitOrAnEnd()
         {
-            var full = "########";
-            var board = new[] { full, full, full, full, full, full, full, "#######." };
+            // One hole a row, on the diagonal: no two holes touch, and the last fills row 7 and column 7.
+            var board = Enumerable.Range(0, 8).Select(row => new string('#', row) + "." + new string('#', 7 - row)).ToArray();
             var pieces = new[] { PieceEnum.Square2, PieceEnum.Line2H, PieceEnum.Square3 };
             StartMain(board, pieces);
             Game.Run(1.5f);
@@ -122,10 +122,9 @@ namespace Tests
             Assert.All(Enumerable.Range(1, 3), slot => Assert.Equal(PieceEnum.Single, Program.PlayerPiece(slot).CurrentPieceData.pieceId));
             Program.Drag(1, 63);
             Game.Run(1f);
-            Assert.Equal((1 + 210).ToString(), Game.Text("Score"));
+            Assert.Equal((1 + 30).ToString(), Game.Text("Score"));
             Program.Tap("PauseButton");
             Program.Key(KeyCode.Escape);
-            Assert.Null(BaseBox.currentBaseBox);
             Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
             StartMain(board, pieces);

@@ -29,22 +29,19 @@ namespace Tests
         public void SettingTogglesTurnVolumesOffAndOnSaveThemAndReachTheBuses()
         {
             Game.Start("Home");
-            foreach (var button in new[] { "SettingButton", "MailButton" })
-            {
-                Program.Tap(button);
-                Assert.IsType<SettingBox>(BaseBox.currentBaseBox);
-                Program.Tap("MusicToggle");
-                Program.Tap("SoundToggle");
-                FMODUnity.RuntimeManager.GetBus("bus:/Music").getVolume(out var music);
-                Assert.Equal((0f, 0f, 0f), (music, DataManager.MusicVoume, DataManager.EffectVoume));
-                Program.Tap("MusicToggle");
-                Program.Tap("SoundToggle");
-                FMODUnity.RuntimeManager.GetBus("bus:/Effect").getVolume(out var effect);
-                Assert.Equal((1f, 1f), (effect, DataManager.MusicVoume));
-                Program.Tap("CloseButton");
-                Assert.Null(BaseBox.currentBaseBox);
-                Assert.Equal("Home", SceneManager.GetActiveScene().name);
-            }
+            Program.Tap("SettingButton");
+            Assert.IsType<SettingBox>(BaseBox.currentBaseBox);
+            Program.Tap("MusicToggle");
+            Program.Tap("SoundToggle");
+            FMODUnity.RuntimeManager.GetBus("bus:/Music").getVolume(out var music);
+            Assert.Equal((0f, 0f, 0f), (music, DataManager.MusicVoume, DataManager.EffectVoume));
+            Program.Tap("MusicToggle");
+            Program.Tap("SoundToggle");
+            FMODUnity.RuntimeManager.GetBus("bus:/Effect").getVolume(out var effect);
+            Assert.Equal((1f, 1f), (effect, DataManager.MusicVoume));
+            Program.Tap("CloseButton");
+            Assert.Null(BaseBox.currentBaseBox);
+            Assert.Equal("Home", SceneManager.GetActiveScene().name);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace DG.Tweening
     public delegate void DOSetter<T>(T value);
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, OutQuad, OutBack }
+    public enum Ease { OutQuad, OutBack }
 
     public abstract class Tween
     {
@@ -110,16 +110,7 @@ namespace DG.Tweening
         }
 
 
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (t.killed) return;
-            if (complete && !t.complete)
-            {
-                Tween.Try(() => t.Apply(1, true));
-                t.Complete();
-            }
-            t.killed = true;
-        }
+        public static void Kill(this Tween t) => t.killed = true;
 
     }
 
@@ -131,13 +122,10 @@ namespace DG.Tweening
         public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) =>
             Create(null, getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * (double)t, MidpointRounding.AwayFromZero));
 
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            Create(null, getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
-
-        public static int Kill(object target, bool complete = false)
+        public static int Kill(object target)
         {
             var matching = Tweens.Where(t => !t.killed && t.target != null && ReferenceEquals(t.target, target)).ToList();
-            foreach (var tween in matching) tween.Kill(complete);
+            foreach (var tween in matching) tween.Kill();
             return matching.Count;
         }
 
@@ -192,15 +180,14 @@ namespace DG.Tweening
             DOTween.Create(target, () => target.text, v => target.text = v, endValue ?? "", duration,
                 (a, b, t) => b.Substring(0, Mathf.Clamp(Mathf.RoundToInt(b.Length * t), 0, b.Length)));
 
-        public static int DOKill(this Component target, bool complete = false) =>
-            DOTween.Kill(target, complete) + (target is Transform ? 0 : DOTween.Kill(target.transform, complete));
+        public static int DOKill(this Component target) =>
+            DOTween.Kill(target) + (target is Transform ? 0 : DOTween.Kill(target.transform));
     }
 
-    // Punch/shake effects set up in the editor: visual only, so a restart is just counted.
+    // Punch/shake effects set up in the editor: visual only, so a restart does nothing here.
     public class DOTweenAnimation : MonoBehaviour
     {
-        public int restartCount;
-        public void DORestart(bool fromHere = false) => restartCount++;
+        public void DORestart(bool fromHere = false) { }
     }
 
     internal static class Eases
@@ -209,12 +196,8 @@ namespace DG.Tweening
 
         internal static float Evaluate(Ease ease, float t)
         {
-            switch (ease)
-            {
-                case Ease.Linear: return t;
-                case Ease.OutBack: return 1 + C3 * (t - 1) * (t - 1) * (t - 1) + C1 * (t - 1) * (t - 1);
-                default: return t * (2 - t); // OutQuad, also for Unset
-            }
+            if (ease == Ease.OutBack) return 1 + C3 * (t - 1) * (t - 1) * (t - 1) + C1 * (t - 1) * (t - 1);
+            return t * (2 - t); // OutQuad
         }
     }
 

@@ -5,11 +5,6 @@ using System.Collections.Generic;
 using FMOD.Studio;
 using UnityEngine;
 
-namespace FMOD
-{
-    public enum RESULT { OK, ERR_INVALID_HANDLE }
-}
-
 namespace FMOD.Studio
 {
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
@@ -23,18 +18,8 @@ namespace FMOD.Studio
         readonly State _state;
         internal Bus(State state) { _state = state; }
 
-        public RESULT setVolume(float volume)
-        {
-            if (_state == null) return RESULT.ERR_INVALID_HANDLE;
-            _state.volume = volume;
-            return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = _state?.volume ?? 0;
-            return _state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
+        public void setVolume(float volume) => _state.volume = volume;
+        public void getVolume(out float volume) => volume = _state.volume;
     }
 
     // A handle: copies share one state object.
@@ -43,42 +28,20 @@ namespace FMOD.Studio
         internal sealed class State
         {
             internal PLAYBACK_STATE playback = PLAYBACK_STATE.STOPPED;
-            internal bool paused, released;
+            internal bool paused;
         }
 
         readonly State _state;
         internal EventInstance(State state) { _state = state; }
 
-        public bool isValid() => _state != null && !_state.released;
-
-        RESULT Do(Action<State> action)
-        {
-            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-            action(_state);
-            return RESULT.OK;
-        }
-
-        public RESULT start() => Do(s => s.playback = PLAYBACK_STATE.PLAYING);
+        public void start() => _state.playback = PLAYBACK_STATE.PLAYING;
 
         // ALLOWFADEOUT leaves it STOPPING until it is started again; IMMEDIATE stops it.
-        public RESULT stop(STOP_MODE mode) =>
-            Do(s => s.playback = mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING);
+        public void stop(STOP_MODE mode) => _state.playback = mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING;
 
-        public RESULT setPaused(bool paused) => Do(s => s.paused = paused);
-
-        public RESULT getPaused(out bool paused)
-        {
-            paused = isValid() && _state.paused;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT getPlaybackState(out PLAYBACK_STATE state)
-        {
-            state = isValid() ? _state.playback : PLAYBACK_STATE.STOPPED;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT release() => Do(s => s.released = true);
+        public void setPaused(bool paused) => _state.paused = paused;
+        public void getPlaybackState(out PLAYBACK_STATE state) => state = _state.playback;
+        public void release() { }
     }
 }
 

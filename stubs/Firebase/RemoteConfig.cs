@@ -12,22 +12,9 @@ namespace Firebase.RemoteConfig
         readonly string _value;
         internal ConfigValue(string value) { _value = value; }
 
-        public string StringValue => _value ?? "";
+        public string StringValue => _value;
 
-        public double DoubleValue =>
-            double.TryParse(StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
-
-        public long LongValue =>
-            long.TryParse(StringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l) ? l : (long)DoubleValue;
-
-        public bool BooleanValue
-        {
-            get
-            {
-                var s = StringValue.Trim().ToLowerInvariant();
-                return s == "true" || s == "1" || s == "yes" || s == "y" || s == "on";
-            }
-        }
+        public double DoubleValue => double.Parse(_value, CultureInfo.InvariantCulture);
     }
 
     public static class FirebaseRemoteConfig
@@ -37,15 +24,10 @@ namespace Firebase.RemoteConfig
         public static void SetDefaults(IDictionary<string, object> defaults)
         {
             Defaults.Clear();
-            foreach (var pair in defaults)
-            {
-                Defaults[pair.Key] = pair.Value is bool b ? (b ? "true" : "false")
-                    : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
-            }
+            foreach (var pair in defaults) Defaults[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
         }
 
-        public static ConfigValue GetValue(string key) =>
-            new ConfigValue(Defaults.TryGetValue(key, out var value) ? value : "");
+        public static ConfigValue GetValue(string key) => new ConfigValue(Defaults[key]);
 
         public static Task FetchAsync(TimeSpan cacheExpiration) => Task.CompletedTask;
 

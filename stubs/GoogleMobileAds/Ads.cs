@@ -86,54 +86,21 @@ namespace GoogleMobileAds.Api
 
     public class BannerView
     {
-        bool _loaded, _visible, _destroyed;
-
         public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
         public BannerView(string adUnitId, AdSize adSize, AdPosition position) { }
 
-        // Loaded, asked to show (and not hidden since), and not destroyed.
-        public bool IsShown => _loaded && _visible && !_destroyed;
-
-        public void LoadAd(AdRequest request) => UnityPlayer.NextFrame(() =>
-        {
-            if (_destroyed) return;
-            _loaded = true;
-            AdEvents.Raise(OnAdLoaded, this);
-        });
-
-        public void Show()
-        {
-            if (_destroyed) return;
-            _visible = true;
-            Debug.Log("Banner shown");
-        }
-
-        public void Hide()
-        {
-            if (_destroyed) return;
-            _visible = false;
-            Debug.Log("Banner hidden");
-        }
-
-        public void Destroy() => _destroyed = true;
+        public void LoadAd(AdRequest request) => UnityPlayer.NextFrame(() => AdEvents.Raise(OnAdLoaded, this));
+        public void Show() => Debug.Log("Banner shown");
+        public void Hide() => Debug.Log("Banner hidden");
+        public void Destroy() { }
     }
 
     public class RewardBasedVideoAd
     {
-        bool _loaded;
-
         public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
-        public event EventHandler<EventArgs> OnAdLoaded;
-
-        public void LoadAd(AdRequest request, string adUnitId) => UnityPlayer.NextFrame(() =>
-        {
-            _loaded = true;
-            AdEvents.Raise(OnAdLoaded, this);
-        });
-
-        public bool IsLoaded() => _loaded;
+        public void LoadAd(AdRequest request, string adUnitId) => Debug.Log("Rewarded video requested: " + adUnitId);
     }
 }

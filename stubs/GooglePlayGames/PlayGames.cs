@@ -52,11 +52,6 @@ namespace GooglePlayGames
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
-            if (!authenticated)
-            {
-                callback?.Invoke(false);
-                return;
-            }
             if (!_scores.TryGetValue(board, out var list)) _scores[board] = list = new List<long>();
             list.Add(score);
             callback?.Invoke(true);

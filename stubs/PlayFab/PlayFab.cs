@@ -26,7 +26,7 @@ namespace PlayFab
         public static void ForgetAllCredentials() => _playFabId = _sessionTicket = null;
 
         public static void LoginWithAndroidDeviceID(LoginWithAndroidDeviceIDRequest request, Action<LoginResult> resultCallback,
-            Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
+            Action<PlayFabError> errorCallback) =>
             Call("LoginWithAndroidDeviceID", () => PlayFabServer.LoginWithAndroidDeviceID(request), resultCallback, errorCallback,
                 result =>
                 {
@@ -35,15 +35,15 @@ namespace PlayFab
                 });
 
         public static void GetPlayerProfile(GetPlayerProfileRequest request, Action<GetPlayerProfileResult> resultCallback,
-            Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
+            Action<PlayFabError> errorCallback) =>
             Call("GetPlayerProfile", () => PlayFabServer.GetPlayerProfile(_playFabId, request), resultCallback, errorCallback);
 
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback,
-            Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
+            Action<PlayFabError> errorCallback) =>
             Call("ExecuteCloudScript", () => PlayFabServer.ExecuteCloudScript(_playFabId, request), resultCallback, errorCallback);
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback,
-            Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
+            Action<PlayFabError> errorCallback) =>
             Call("UpdateUserData", () => PlayFabServer.UpdateUserData(_playFabId, request), resultCallback, errorCallback);
 
         static void Call<T>(string api, Func<T> serve, Action<T> resultCallback, Action<PlayFabError> errorCallback, Action<T> onReply = null)
@@ -63,29 +63,20 @@ namespace PlayFab
             }
             UnityPlayer.NextFrame(() =>
             {
-                try
+                if (message == null)
                 {
-                    if (message == null)
-                    {
-                        onReply?.Invoke(result);
-                        resultCallback?.Invoke(result);
-                        return;
-                    }
-                    Debug.LogError("PlayFab " + api + " failed: " + message);
-                    errorCallback?.Invoke(new PlayFabError { ApiEndpoint = "/Client/" + api, ErrorMessage = message });
+                    onReply?.Invoke(result);
+                    resultCallback?.Invoke(result);
+                    return;
                 }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                Debug.LogError("PlayFab " + api + " failed: " + message);
+                errorCallback?.Invoke(new PlayFabError { ApiEndpoint = "/Client/" + api, ErrorMessage = message });
             });
         }
 
         static string Reach(string api)
         {
-            var title = PlayFabSettings.TitleId;
-            if (string.IsNullOrEmpty(title)) return "PlayFabSettings.TitleId is not set";
-            var www = new WWW("http://" + title.ToLowerInvariant().Replace('_', '-') + ".playfabapi.com/Client/" + api);
+            var www = new WWW("http://" + PlayFabSettings.TitleId.ToLowerInvariant().Replace('_', '-') + ".playfabapi.com/Client/" + api);
             return www.error == null ? null : "Cannot connect: " + www.error;
         }
     }
@@ -93,17 +84,15 @@ namespace PlayFab
 
 namespace PlayFab.ClientModels
 {
-    public enum UserDataPermission { Private, Public }
-
     public class LoginWithAndroidDeviceIDRequest
     {
-        public string AndroidDeviceId, OS, AndroidDevice, TitleId;
+        public string AndroidDeviceId, AndroidDevice;
         public bool? CreateAccount;
         public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class GetPlayerCombinedInfoRequestParams { public bool GetPlayerProfile; public PlayerProfileViewConstraints ProfileConstraints; }
-    public class PlayerProfileViewConstraints { public bool ShowAvatarUrl, ShowDisplayName; }
+    public class PlayerProfileViewConstraints { public bool ShowAvatarUrl; }
 
     public class LoginResult
     {
@@ -115,9 +104,9 @@ namespace PlayFab.ClientModels
     public class GetPlayerCombinedInfoResultPayload { public PlayerProfileModel PlayerProfile; }
     public class GetPlayerProfileRequest { public string PlayFabId; public PlayerProfileViewConstraints ProfileConstraints; }
     public class GetPlayerProfileResult { public PlayerProfileModel PlayerProfile; }
-    [Serializable] public class PlayerProfileModel { public string PlayerId, DisplayName, AvatarUrl; }
+    [Serializable] public class PlayerProfileModel { public string PlayerId, AvatarUrl; }
     public class ExecuteCloudScriptRequest { public string FunctionName; public object FunctionParameter; }
-    public class ExecuteCloudScriptResult { public string FunctionName; public int Revision; public object FunctionResult; }
-    public class UpdateUserDataRequest { public Dictionary<string, string> Data; public UserDataPermission? Permission; }
-    public class UpdateUserDataResult { public uint DataVersion; }
+    public class ExecuteCloudScriptResult { public object FunctionResult; }
+    public class UpdateUserDataRequest { public Dictionary<string, string> Data; }
+    public class UpdateUserDataResult { }
 }

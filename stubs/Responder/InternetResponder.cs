@@ -17,14 +17,12 @@ namespace Stubs
 
         public InternetResponder(int port) { _port = port; }
 
-        public bool IsRunning => _listener != null;
-
         // The port of the http_proxy environment variable (e.g. http://127.0.0.1:18204), or 0 when unset.
         public static int PortFromProxy()
         {
             var proxy = Environment.GetEnvironmentVariable("http_proxy");
             if (string.IsNullOrEmpty(proxy)) return 0;
-            return Uri.TryCreate(proxy.Contains("://") ? proxy : "http://" + proxy, UriKind.Absolute, out var uri) ? uri.Port : 0;
+            return new Uri(proxy).Port;
         }
 
         public void Start()
@@ -71,16 +69,7 @@ namespace Stubs
                 {
                     client.ReceiveTimeout = client.SendTimeout = 5000;
                     var stream = client.GetStream();
-                    var reader = new BufferedStream(stream);
-                    var head = ReadHead(reader);
-                    if (head == null) return;
-                    var body = new byte[4096];
-                    for (var left = ContentLength(head); left > 0;)
-                    {
-                        var read = reader.Read(body, 0, Math.Min(body.Length, left));
-                        if (read == 0) break;
-                        left -= read;
-                    }
+                    if (ReadHead(new BufferedStream(stream)) == null) return;
                     stream.Write(Response);
                     client.Client.Shutdown(SocketShutdown.Send);
                 }
@@ -101,17 +90,6 @@ namespace Stubs
                 head.Append((char)b);
             }
             return head.ToString();
-        }
-
-        static int ContentLength(string head)
-        {
-            foreach (var line in head.Split("\r\n"))
-            {
-                var parts = line.Split(':', 2);
-                if (parts.Length == 2 && parts[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[1].Trim(), out var n))
-                    return n;
-            }
-            return 0;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's built-in components: camera, screen, 2D physics point test,
 // renderers, animator, canvas, and the plain assets (Sprite, Texture2D).
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -77,12 +76,10 @@ namespace UnityEngine
     {
         public int width, height;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public int sortingOrder;
     }
 
@@ -94,19 +91,12 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
-        public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var value) && value;
+        public void SetBool(string name, bool value) { }
     }
 
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-    }
-
-    public class CanvasGroup : Component
-    {
-        public float alpha = 1;
     }
 
     public class AssetBundle : Object { }

@@ -44,14 +44,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default(T);
-            try
-            {
-                return JsonConvert.DeserializeObject<T>(json, Settings);
-            }
-            catch (JsonException e)
-            {
-                throw new ArgumentException("JSON parse error: " + e.Message);
-            }
+            return JsonConvert.DeserializeObject<T>(json, Settings);
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
@@ -180,19 +173,10 @@ namespace UnityEngine
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) => new WWW(url);
     }
 
-    /// <summary>Hands on to Social.Active; until a platform is activated, sign-in fails.</summary>
+    /// <summary>Hands on to Social.Active, the platform that the game activates.</summary>
     public static class Social
     {
-        class NoPlatform : ISocialPlatform, ILocalUser
-        {
-            public ILocalUser localUser => this;
-            public bool authenticated => false;
-            public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
-            public void ReportScore(long score, string board, Action<bool> callback) => callback?.Invoke(false);
-            public void ShowLeaderboardUI() => Debug.Log("Social: no platform");
-        }
-
-        public static ISocialPlatform Active { get; set; } = new NoPlatform();
+        public static ISocialPlatform Active { get; set; }
         public static ILocalUser localUser => Active.localUser;
         public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
         public static void ShowLeaderboardUI() => Active.ShowLeaderboardUI();

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
         internal readonly List<KeyValuePair<Object, string>> persistentCalls = new List<KeyValuePair<Object, string>>();
-        public void RemoveAllListeners() => listeners.Clear();
 
         /// <summary>A call set up in the scene or prefab (the inspector's list): Instantiate remaps its target.</summary>
         public void AddPersistentListener(Object target, string methodName) =>
@@ -41,28 +40,24 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void Invoke(T0 a) => Call(d => ((UnityAction<T0>)d)(a));
     }
 
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-        public void Invoke(T0 a, T1 b) => Call(d => ((UnityAction<T0, T1>)d)(a, b));
     }
 
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => listeners.Remove(call);
-        public void Invoke(T0 a, T1 b, T2 c) => Call(d => ((UnityAction<T0, T1, T2>)d)(a, b, c));
     }
 
     public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => listeners.Remove(call);
-        public void Invoke(T0 a, T1 b, T2 c, T3 e) => Call(d => ((UnityAction<T0, T1, T2, T3>)d)(a, b, c, e));
     }
 }
 
@@ -79,10 +74,7 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() => false;
     }
 
-    public struct RaycastResult
-    {
-        public GameObject gameObject;
-    }
+    public struct RaycastResult { }
 
     public class BaseEventData { }
     public class AxisEventData : BaseEventData { }
@@ -112,21 +104,14 @@ namespace UnityEngine.UI
     using UnityEngine.Events;
     using UnityEngine.EventSystems;
 
-    public class Graphic : UIBehaviour
-    {
-        public Color color = Color.white;
-    }
+    public class Graphic : UIBehaviour { }
 
     public class Text : Graphic
     {
         public string text = "";
     }
 
-    public class Image : Graphic
-    {
-        public Sprite sprite;
-        public float fillAmount = 1;
-    }
+    public class Image : Graphic { }
 
     public class RawImage : Graphic
     {

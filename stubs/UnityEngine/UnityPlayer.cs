@@ -36,7 +36,7 @@ namespace UnityEngine
             Time.frameCount++;
             Time.deltaTime = Time.unscaledDeltaTime = FrameTime;
             Time.time += FrameTime;
-            Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = Time.time;
+            Time.unscaledTime = Time.fixedTime = Time.time;
             Input.BeginFrame();
 
             var callbacks = _nextFrame.ToList();
@@ -144,7 +144,7 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public class AsyncOperation : YieldInstruction { public bool isDone => true; }
+    public class AsyncOperation : YieldInstruction { }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
@@ -167,8 +167,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float fixedTime { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
-        public static float timeScale { get; set; } = 1;
         public static int frameCount { get; internal set; }
     }
 
@@ -193,7 +191,6 @@ namespace UnityEngine
         public static void SetMouseButton(bool pressed) => _pressed = pressed;
         public static void PressKey(KeyCode key) => _keys.Add(key);
 
-        public static bool GetMouseButton(int button) => button == 0 && _pressed;
         public static bool GetMouseButtonDown(int button) => button == 0 && _pressed && !_wasPressed;
         public static bool GetMouseButtonUp(int button) => button == 0 && !_pressed && _wasPressed;
         public static bool GetKeyDown(KeyCode key) => _keysThisFrame.Contains(key);

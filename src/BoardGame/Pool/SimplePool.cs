@@ -9,7 +9,7 @@ namespace BoardGame.Pool
     /// </summary>
     public static class SimplePool
     {
-        private static readonly Dictionary<GameObject, List<GameObject>> Pools = new Dictionary<GameObject, List<GameObject>>();
+        private static readonly Dictionary<GameObject, List<GameObject>> _pools = new Dictionary<GameObject, List<GameObject>>();
 
         public static GameObject[] Preload(GameObject prefab, int quantity)
         {
@@ -25,12 +25,12 @@ namespace BoardGame.Pool
 
         public static int GetStackCount(GameObject prefab)
         {
-            return GetPool(prefab).Count(copy => copy != null && !copy.activeSelf);
+            return GetPool(prefab).Count(copy => !copy.activeSelf);
         }
 
         public static GameObject Spawn(GameObject prefab)
         {
-            var copy = GetPool(prefab).FirstOrDefault(pooled => pooled != null && !pooled.activeSelf);
+            var copy = GetPool(prefab).FirstOrDefault(pooled => !pooled.activeSelf);
             if (copy == null)
             {
                 copy = Object.Instantiate(prefab);
@@ -42,15 +42,15 @@ namespace BoardGame.Pool
 
         public static void ClearPool()
         {
-            Pools.Clear();
+            _pools.Clear();
         }
 
         private static List<GameObject> GetPool(GameObject prefab)
         {
             List<GameObject> pool;
-            if (!Pools.TryGetValue(prefab, out pool))
+            if (!_pools.TryGetValue(prefab, out pool))
             {
-                Pools[prefab] = pool = new List<GameObject>();
+                _pools[prefab] = pool = new List<GameObject>();
             }
             return pool;
         }

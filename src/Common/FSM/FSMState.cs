@@ -8,11 +8,8 @@ namespace Common.FSM
         private readonly List<FSMAction> _actions = new List<FSMAction>();
         private readonly Dictionary<string, FSMState> _transitions = new Dictionary<string, FSMState>();
 
-        public string Name { get; }
-
-        public FSMState(string name, FiniteStateMachine fsm)
+        public FSMState(FiniteStateMachine fsm)
         {
-            Name = name;
             _fsm = fsm;
         }
 

@@ -10,7 +10,7 @@ namespace Common.FSM
 
         public FSMState AddState(string name)
         {
-            var state = new FSMState(name, this);
+            var state = new FSMState(this);
             _states.Add(name, state);
             return state;
         }
