@@ -1,5 +1,5 @@
 // Stand-in for the FMOD Studio Unity integration (FMOD, FMOD.Studio, FMODUnity): buses keep their
-// volume, one-shots are logged, event instances keep their playback and pause state. No audio.
+// volume, one-shots are logged, event instances keep their playback state. No audio.
 using System;
 using System.Collections.Generic;
 using FMOD.Studio;
@@ -28,7 +28,6 @@ namespace FMOD.Studio
         internal sealed class State
         {
             internal PLAYBACK_STATE playback = PLAYBACK_STATE.STOPPED;
-            internal bool paused;
         }
 
         readonly State _state;
@@ -39,7 +38,7 @@ namespace FMOD.Studio
         // ALLOWFADEOUT leaves it STOPPING until it is started again; IMMEDIATE stops it.
         public void stop(STOP_MODE mode) => _state.playback = mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING;
 
-        public void setPaused(bool paused) => _state.paused = paused;
+        public void setPaused(bool paused) { }
         public void getPlaybackState(out PLAYBACK_STATE state) => state = _state.playback;
         public void release() { }
     }
