@@ -213,9 +213,8 @@ namespace PuzzleBlock
 
             for (int i = 0; i < blockPieces.Length; i++)
             {
-                // Reads the piece data of inactive slots too, so every slot needs data, even a
-                // hidden one.
-                var cacheIndex = (int) blockPieces[i].CurrentPieceData.pieceId;
+                // A slot left without data (an id the database does not know) is hidden too.
+                var cacheIndex = blockPieces[i].CurrentPieceData == null ? -1 : (int) blockPieces[i].CurrentPieceData.pieceId;
                 _cacheIndexes[i] = blockPieces[i].IsActive ? cacheIndex : -1;
             }
 

@@ -39,14 +39,14 @@ namespace PuzzleBlock
                 SyvoTra.DataManager.PlayGameCount++;
                 AdmobAds.Instance.ShowEndGame();
                 AdmobAds.Instance.RequestBanner(false);
-            });
+            }).AddTo(_disposables);
         }
 
         public override void OnExit()
         {
-            // These disposables are never given a subscription here, and once disposed they cannot
-            // be used again.
-            _disposables.Dispose();
+            // Leaving before the end animation is over cancels the panel; Clear keeps the
+            // collection usable for the next game's end.
+            _disposables.Clear();
         }
     }
 }

@@ -73,7 +73,14 @@ namespace PuzzleBlock
         private void OnLoadCompetitorSuccess(ExecuteCloudScriptResult obj)
         {
             // JsonUtility fills public fields of serializable types, not properties.
-            var result = JsonUtility.FromJson<Functionresult>(obj.FunctionResult.ToString());
+            // A script error or an empty answer leaves no result, and no opponent leaves no replay.
+            var result = obj.FunctionResult == null ? null : JsonUtility.FromJson<Functionresult>(obj.FunctionResult.ToString());
+            if (result?.Data?.MyReplay == null)
+            {
+                OnPlayfabError(null);
+                return;
+            }
+
             Context.replayJSON = result.Data.MyReplay.Value;
             var request = new GetPlayerProfileRequest
             {

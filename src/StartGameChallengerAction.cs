@@ -52,6 +52,12 @@ namespace PuzzleBlock
         
         public void Init(string replayJsonData)
         {
+            // A second Init starts over: the last replay's subscriptions, steps and delays go.
+            _disposables.Clear();
+            _gameReplay.stepList.Clear();
+            _delayTimeList.Clear();
+            _delayTimeObservale = null;
+
             _dependency.opponentTableManager.AddBlockPieceObservable
                 .Subscribe(OnAddBlockPieceSuccessEvent).AddTo(_disposables);
 

@@ -198,9 +198,9 @@ namespace PuzzleBlock
         {
             FMOD.Studio.PLAYBACK_STATE state;
             _sharedClassicGameState.musicInstance.getPlaybackState(out state);
-            // Music is started again only if a previous stop (for example at game end) left it
-            // fading out; otherwise the running instance is just unpaused.
-            if (state == FMOD.Studio.PLAYBACK_STATE.STOPPING)
+            // Music is started if it never ran or a previous stop (for example at game end) left it
+            // fading out or stopped; otherwise the running instance is just unpaused.
+            if (state == FMOD.Studio.PLAYBACK_STATE.STOPPED || state == FMOD.Studio.PLAYBACK_STATE.STOPPING)
             {
                 _sharedClassicGameState.musicInstance.start();
             }

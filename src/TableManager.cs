@@ -155,7 +155,8 @@ namespace PuzzleBlock
                 for (int j = 0; j <= i; j++)
                 {
                     var cellIndex = j + (i - j) * 8;
-                    if (cellIndex < 0 || cellIndex > cellList.Count - 1)
+                    // Past column 7 the index would wrap into the next row's cells.
+                    if (j > 7 || cellIndex < 0 || cellIndex > cellList.Count - 1)
                         continue;
                     cellList[cellIndex].DoShowSequence(index);
                     index++;

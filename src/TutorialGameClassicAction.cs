@@ -142,7 +142,7 @@ namespace PuzzleBlock
                     Observable.Timer(TimeSpan.FromSeconds(delay)).Subscribe(_ =>
                    {
                        BeginTut();
-                   });
+                   }).AddTo(_disposables);
                     _tutorialManager.SetActiveHand(false);
                     break;
                 case 1:
@@ -152,7 +152,7 @@ namespace PuzzleBlock
                     Observable.Timer(TimeSpan.FromSeconds(delay)).Subscribe(_ =>
                    {
                        BeginTut();
-                   });
+                   }).AddTo(_disposables);
                     _tutorialManager.SetActiveHand(false);
                     _indexList.Clear();
                     // Passing the now empty list resets the cell highlight set up in step 1.

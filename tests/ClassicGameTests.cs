@@ -32,9 +32,15 @@ namespace Tests
         static string Rows(params string[] rows) => string.Join("\n", rows);
 
         [Fact]
-        public void NewGameShowsBoardDealsThreePiecesAndLoadsBest()
+        public void NewGameShowsBoardDealsThreePiecesPlaysMusicAndLoadsBest()
         {
-            StartMain(save: () => DataManager.BestScoreClassicGame = 42);
+            Game.Start("Main", () => (DataManager.IsCompleteTutorial, DataManager.BestScoreClassicGame) = (true, 42));
+            // 64 cells, each 0.01 s after the last and 0.2 s to grow, are all shown by 0.9 s.
+            Game.Run(0.9f);
+            Assert.All(Object.FindObjectsOfType<TableCell>(), cell => Assert.Equal(Vector3.one, cell.transform.localScale));
+            var shared = typeof(ClassicGameManager).GetField("_sharedClassicGameState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            ((SharedClassicGameState)shared.GetValue(Object.FindObjectOfType<ClassicGameManager>())).musicInstance.getPlaybackState(out var music);
+            Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, music);
             Assert.Equal("0", Game.Text("Score"));
             Assert.Equal("42", Game.Text("BestScore"));
             Assert.Equal(Rows(Enumerable.Repeat(Empty, 8).ToArray()), Game.Board());
@@ -205,9 +211,15 @@ namespace Tests
             UnityPlayer.Frame();
             Assert.Equal("Home", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
+            // An id the piece database does not know is resumed, and saved again, as a hidden slot.
+            DataManager.CurrentSavedBlockPieceClassicGame = new[] { (int)PieceEnum.Line3V, 99, (int)PieceEnum.Square2 };
             Program.Tap("PlayClassicButton");
             UnityPlayer.Frame();
             AssertResumed();
+            Program.Key(KeyCode.Escape);
+            UnityPlayer.Frame();
+            Assert.Equal("Home", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(new[] { (int)PieceEnum.Line3V, -1, (int)PieceEnum.Square2 }, DataManager.CurrentSavedBlockPieceClassicGame);
         }
 
         [Fact]
