@@ -53,7 +53,7 @@ namespace PuzzleBlock
         public void Init(string replayJsonData)
         {
             // A second Init starts over: the last replay's subscriptions, steps and delays go.
-            _disposables.Clear();
+            Clear();
             _gameReplay.stepList.Clear();
             _delayTimeList.Clear();
             _delayTimeObservale = null;
