@@ -48,22 +48,22 @@ namespace PuzzleBlock
         public void MovePiece(ReplayMoveStep moveStep)
         {
             // Expects the recorded id to match an active piece; a null return here would throw.
-            var _blockPiece = _blockPiecesManager.GetBlockPieceByPieceId(moveStep.id);
+            var blockPiece = _blockPiecesManager.GetBlockPieceByPieceId(moveStep.id);
             var tableCellPosition = _tableManager.GetTableCellPosition(moveStep.index);
-            var pieceOffsetPosition = _blockPiece.GetPieceOffsetPosition(_blockPiece.AnchorX, _blockPiece.AnchorY);
-            _blockPiece.ManualSetPosition();
-            _blockPiece.PlayBeginDragEffect();
+            var pieceOffsetPosition = blockPiece.GetPieceOffsetPosition(blockPiece.AnchorX, blockPiece.AnchorY);
+            blockPiece.ManualSetPosition();
+            blockPiece.PlayBeginDragEffect();
             // The piece lands on the board only after the 0.5 s move; the board's add event then
             // moves to the next step.
-            _blockPiece.transform.DOMove(tableCellPosition - pieceOffsetPosition, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
+            blockPiece.transform.DOMove(tableCellPosition - pieceOffsetPosition, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
             {
                 // When the placement fails, no add event fires and playback waits.
-                _tableManager.AddBlockToTableCell(moveStep.index, _blockPiece);
-                _blockPiece.IsActive = false;
-                _blockPiece.ClearListReference();
-                _blockPiece.gameObject.SetActive(false);
-                _blockPiece.PlayEndDragEffect();
-                _blockPiece.ManualResetPosition();
+                _tableManager.AddBlockToTableCell(moveStep.index, blockPiece);
+                blockPiece.IsActive = false;
+                blockPiece.ClearListReference();
+                blockPiece.gameObject.SetActive(false);
+                blockPiece.PlayEndDragEffect();
+                blockPiece.ManualResetPosition();
             });
         }
 
